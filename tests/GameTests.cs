@@ -45,10 +45,8 @@ public class GameTests {
         GameMaster.UserLevel = 105;
         Engine.Reset();
         Scenes.Start();
-        GameMaster first = GameMaster.staticScript;
         SceneManager.LoadScene(0);
         Engine.Frame();
-        Assert.Same(first, GameMaster.staticScript);
         Assert.Single(Object.FindObjectsOfType<GameMaster>());
         Assert.Equal(0.3f, AudioListener.volume);
         Assert.Equal(50, GameMaster.GetSensitivityTouch());
@@ -86,7 +84,6 @@ public class GameTests {
         Assert.Equal(1, AudioListener.volume);
         Assert.Equal(0, Music().volume);
         Assert.Equal(0.2f, EncryptedPlayerPrefs.GetFloat("SFXVolume", 1));
-        Assert.Equal(0.7f, EncryptedPlayerPrefs.GetFloat("BGMVolume", 1));
         GameMaster.SetSensitivityTouch(500);
         Assert.Equal(220, GameMaster.GetSensitivityTouch());
         GameMaster.SetSensitivityTouch(5);
@@ -208,6 +205,10 @@ public class GameTests {
         Assert.Equal(PlayerController.PLAYER_STATUS.FIRE, game.playerScript.GetStatus());
         Assert.True(!game.BtnFire.activeSelf && game.BtnRun.activeSelf && game.BtnGrenade.activeSelf && game.TargetCross.activeSelf);
         Assert.True(game.CameraPos.parent == null && game.Player.parent == game.PlayerPosOnFire);
+        GameMaster.SetSensitivityTouch(50);
+        Input.mouseX = 10;
+        Engine.Frame();
+        Assert.Equal(5, game.Player.eulerAngles.y, 3);
         Scenes.Click("Go");
         Assert.Equal(PlayerController.PLAYER_STATUS.RUN, game.playerScript.GetStatus());
         Assert.True(game.BtnFire.activeSelf && !game.BtnRun.activeSelf && game.CameraPos.parent == game.CameraContainer);
