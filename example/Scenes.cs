@@ -123,8 +123,8 @@ public static class Scenes {
         game.scoreStar2 = Make("Star2", game.PanelMissionClear.transform, active: false);
         game.scoreStar3 = Make("Star3", game.PanelMissionClear.transform, active: false);
         game.LighterMain = Make("Light", null).transform;
-        game.BackgroundSound = new AudioClip { name = "GameMusic" };
-        game.ListEnemyController = new[] { new RuntimeAnimatorController { name = "ZombieWalk" } };
+        game.BackgroundSound = new AudioClip();
+        game.ListEnemyController = new[] { new RuntimeAnimatorController() };
 
         // The player runs along +z; the camera looks a little down, so the screen centre meets the
         // ground about 19 units ahead.
@@ -173,7 +173,7 @@ public static class Scenes {
         bullet.AddComponent<BulletController>();
         rifle.prefabBullet = bullet.transform;
         rifle.prefabFireEffect = Engine.Prefab(Make("FireEffect", null)).transform;
-        rifle.soundFireEffect = new AudioClip { name = "Shot" };
+        rifle.soundFireEffect = new AudioClip();
         GameObject grenade = Engine.Prefab(Make("Grenade", null));
         grenade.AddComponent<Rigidbody>().useGravity = true;
         grenade.AddComponent<SphereCollider>().radius = 0.1f;

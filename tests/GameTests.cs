@@ -45,8 +45,10 @@ public class GameTests {
         GameMaster.UserLevel = 105;
         Engine.Reset();
         Scenes.Start();
+        GameMaster first = GameMaster.staticScript;
         SceneManager.LoadScene(0);
         Engine.Frame();
+        Assert.Same(first, GameMaster.staticScript);
         Assert.Single(Object.FindObjectsOfType<GameMaster>());
         Assert.Equal(0.3f, AudioListener.volume);
         Assert.Equal(50, GameMaster.GetSensitivityTouch());
@@ -263,9 +265,9 @@ public class GameTests {
             zombies[i].GetComponent<SteerPathFollowCompac>().enabled = false;
         }
         grenade.GetComponent<Rigidbody>().velocity = Vector3.up * -1;
-        Scenes.Wait(0.5f);
+        Scenes.Wait(0.9f);
         Assert.True(grenade.Model != null);
-        Scenes.Wait(4.9f);
+        Scenes.Wait(4.5f);
         Assert.True(grenade.Model == null);
         grenade.Explosion();
         Scenes.Wait(0.1f);
@@ -314,10 +316,10 @@ public class GameTests {
     [Fact]
     public void StarsCountClearTimeAndHpAndAReplayOnlyStoresMore() {
         GameController game = Mission(101);
+        game.playerScript.Hp = 40;
         game.ShowMissionClear();
-        Assert.True(game.scoreStar2.activeSelf && game.scoreStar3.activeSelf);
-        Assert.Equal(3, EncryptedPlayerPrefs.GetInt("level_cleared_101", 0));
-        EncryptedPlayerPrefs.SetInt("level_cleared_101", 2);
+        Assert.True(game.scoreStar2.activeSelf && !game.scoreStar3.activeSelf);
+        Assert.Equal(2, EncryptedPlayerPrefs.GetInt("level_cleared_101", 0));
         foreach (int hp in new[] { 40, 100 }) {
             Scenes.Click("ReplayGame");
             game = Scenes.Find<GameController>();
@@ -325,7 +327,7 @@ public class GameTests {
             game.playerScript.Hp = hp;
             Time.time += hp == 40 ? 200 : 0;
             game.ShowMissionClear();
-            Assert.Equal(hp == 100, game.scoreStar2.activeSelf);
+            Assert.Equal(hp == 100 ? 2 : 0, new[] { game.scoreStar2, game.scoreStar3 }.Count(s => s.activeSelf));
             Assert.Equal(hp == 40 ? 2 : 3, EncryptedPlayerPrefs.GetInt("level_cleared_101", 0));
         }
     }
