@@ -336,7 +336,7 @@ public class GameController : MonoBehaviour {
         // Clearing the newest level unlocks NextLevel and stores the stars. A replayed level only
         // stores a higher star count than the one already saved. The key is zero-padded, for
         // example level 7 gives "level_cleared_007".
-        if (GameMaster.MissionLevel >= GameMaster.UserLevel) {
+        if (GameMaster.MissionLevel >= GameMaster.UserLevel && GameMaster.CurrLevelInfo.NextLevel > 0) {
             if (GameMaster.CurrLevelInfo.NextLevel > 0) {
                 GameMaster.UserLevel = GameMaster.CurrLevelInfo.NextLevel;
                 EncryptedPlayerPrefs.SetInt("level_cleared_" + string.Format("{0:000}", GameMaster.MissionLevel), starNumber);

@@ -330,6 +330,10 @@ public class GameTests {
             Assert.Equal(hp == 100 ? 2 : 0, new[] { game.scoreStar2, game.scoreStar3 }.Count(s => s.activeSelf));
             Assert.Equal(hp == 40 ? 2 : 3, EncryptedPlayerPrefs.GetInt("level_cleared_101", 0));
         }
+        GameMaster.MissionLevel = GameMaster.UserLevel = 124;
+        GameMaster.CurrLevelInfo = new LevelInfo(124);
+        game.ShowMissionClear();
+        Assert.Equal(3, EncryptedPlayerPrefs.GetInt("level_cleared_124", 0));
     }
 
     [Fact]
