@@ -333,14 +333,12 @@ public class GameController : MonoBehaviour {
             this.scoreStar2.SetActive(true);
             this.scoreStar3.SetActive(true);
         }
-        // Clearing the newest level unlocks NextLevel and stores the stars. A replayed level only
-        // stores a higher star count than the one already saved. The key is zero-padded, for
-        // example level 7 gives "level_cleared_007".
+        // Clearing the newest level unlocks NextLevel and stores the stars. A replayed level, or
+        // the last one (NextLevel 0), only stores a higher star count than the one already
+        // saved. The key is zero-padded, for example level 7 gives "level_cleared_007".
         if (GameMaster.MissionLevel >= GameMaster.UserLevel && GameMaster.CurrLevelInfo.NextLevel > 0) {
-            if (GameMaster.CurrLevelInfo.NextLevel > 0) {
-                GameMaster.UserLevel = GameMaster.CurrLevelInfo.NextLevel;
-                EncryptedPlayerPrefs.SetInt("level_cleared_" + string.Format("{0:000}", GameMaster.MissionLevel), starNumber);
-            }
+            GameMaster.UserLevel = GameMaster.CurrLevelInfo.NextLevel;
+            EncryptedPlayerPrefs.SetInt("level_cleared_" + string.Format("{0:000}", GameMaster.MissionLevel), starNumber);
         } else {
             int old_starNumber = EncryptedPlayerPrefs.GetInt("level_cleared_" + string.Format("{0:000}", GameMaster.MissionLevel), 0);
             if (old_starNumber < starNumber) {
