@@ -77,7 +77,7 @@ public class GameController : MonoBehaviour {
             // copy.
             Vector3[] arrPathClone = (Vector3[])ListPathArray[Random.Range(3, 5)].Clone();
             int bossIndex = Random.Range(0, ListBossPrefab.Length);
-            Transform newZombie = Instantiate(ListBossPrefab[bossIndex], arrPathClone[0], Quaternion.identity) as Transform;
+            Transform newZombie = Instantiate(ListBossPrefab[bossIndex], arrPathClone[0], Quaternion.identity);
             newZombie.GetComponent<BossController>().gameControllerScript = this;
             newZombie.GetComponent<BossController>().PlayerRef = this.Player;
             Debug.Log(this.Player);
@@ -208,7 +208,7 @@ public class GameController : MonoBehaviour {
         int zomIndex = Random.Range(0, ListZombiePrefab.Length);
         foreach (Transform tmp in tmpGroup) {
             Vector2 randPos = Random.insideUnitCircle * 0.4f;
-            Transform zombie = Instantiate(ListZombiePrefab[zomIndex], tmp.position + new Vector3(randPos.x, 0,randPos.y), tmp.rotation) as Transform;
+            Transform zombie = Instantiate(ListZombiePrefab[zomIndex], tmp.position + new Vector3(randPos.x, 0,randPos.y), tmp.rotation);
             zombie.GetComponent<EnemyController>().SetRandomController(this.ListEnemyController[0]);
             zombie.GetComponent<EnemyController>().gameControllerScript = this;
             zombie.GetComponent<EnemyController>().PlayerRef = this.Player;

@@ -47,7 +47,7 @@ public class GrenadeController : MonoBehaviour {
                 col.gameObject.GetComponent<EnemyController>().DieExplosion(this.transform.position);
             }
         }
-        Transform tmp = Instantiate(this.explosionExffectPrefab, this.transform.position, Quaternion.identity) as Transform;
+        Transform tmp = Instantiate(this.explosionExffectPrefab, this.transform.position, Quaternion.identity);
         Destroy(tmp.gameObject, 5f);
         // The root object lives 3 s more so the audio can finish playing, while the model
         // disappears after 0.2 s.

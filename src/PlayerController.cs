@@ -82,7 +82,7 @@ public class PlayerController : MonoBehaviour {
     public void ThrowGrenade(Vector3 target) {
         this.status = PLAYER_STATUS.FIRE_KILL_MULTI;
         Vector3 from = this.Rifle.BulletPos.position;
-        Transform grenade = Instantiate(this.GrenadePrefab, from, Quaternion.identity) as Transform;
+        Transform grenade = Instantiate(this.GrenadePrefab, from, Quaternion.identity);
         // Thrown on an arc that comes down on the target after GrenadeFlightTime.
         float t = this.GrenadeFlightTime;
         grenade.GetComponent<Rigidbody>().velocity = (target - from) / t - Physics.gravity * (t / 2);

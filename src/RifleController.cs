@@ -49,12 +49,12 @@ public class RifleController : MonoBehaviour {
 		// at any range: at most about 0.04 rad (2.3 degrees) off aim.
 		Vector3 scatterTargetPoint = BulletPos.position + ( scatterTarget - BulletPos.position).normalized * distance;
 		
-		Transform bullet = Instantiate (prefabBullet, BulletPos.position, BulletPos.rotation) as Transform;
+		Transform bullet = Instantiate (prefabBullet, BulletPos.position, BulletPos.rotation);
 		bullet.LookAt (scatterTargetPoint);
 		bullet.GetComponent<Rigidbody>().velocity = bullet.forward * bulletSpeed;
 		bullet.GetComponent<BulletController> ().Damage = damage;
 		
-		Transform fireEffect = Instantiate (prefabFireEffect, BulletPos.position, BulletPos.rotation) as Transform;
+		Transform fireEffect = Instantiate (prefabFireEffect, BulletPos.position, BulletPos.rotation);
 		
 		aud.PlayOneShot (soundFireEffect);
 		

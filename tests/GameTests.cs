@@ -257,10 +257,10 @@ public class GameTests {
     public void AGrenadeIsArmedAfterASecondExplodesOnceAndHitsOnlyNearZombies() {
         GameController game = Mission(101);
         Scenes.Click("Fire");
-        GrenadeController grenade = (Object.Instantiate(game.playerScript.GrenadePrefab, new Vector3(0, 0.05f, 20), Quaternion.identity) as Transform).GetComponent<GrenadeController>();
+        GrenadeController grenade = Object.Instantiate(game.playerScript.GrenadePrefab, new Vector3(0, 0.05f, 20), Quaternion.identity).GetComponent<GrenadeController>();
         EnemyController[] zombies = new EnemyController[2];
         for (int i = 0; i < 2; i++) {
-            zombies[i] = (Object.Instantiate(game.ListZombiePrefab[0], new Vector3(0, 0, 22 + 4 * i), Quaternion.identity) as Transform).GetComponent<EnemyController>();
+            zombies[i] = Object.Instantiate(game.ListZombiePrefab[0], new Vector3(0, 0, 22 + 4 * i), Quaternion.identity).GetComponent<EnemyController>();
             zombies[i].PlayerRef = game.Player;
             zombies[i].GetComponent<SteerPathFollowCompac>().enabled = false;
         }
