@@ -182,7 +182,6 @@ public class GameController : MonoBehaviour {
     //zombie group added use this point as spawning point
     //maximum added zombie group is same as this array's length
     private void GetListZombieAttackPoint() {
-        List<Transform> tmp = new List<Transform>();
         this.ListZombieAttackPoint = new Transform[this.ZombieAttackPoint.childCount];
         int i = 0;
         foreach (Transform t in this.ZombieAttackPoint) {
@@ -376,7 +375,7 @@ public class GameController : MonoBehaviour {
                 this.ItemGrenadeNumber = 0;
             }
             this.UpdateNumberItemGrenade();
-            this.playerScript.ThrowGrenade(new Vector3(targetPos.x, targetPos.y, targetPos.z));
+            this.playerScript.ThrowGrenade(targetPos);
         }
     }
 

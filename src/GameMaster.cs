@@ -53,8 +53,7 @@ public class GameMaster : MonoBehaviour {
     }
 
     private void RequestInterstitial() {
-        string ADMOB_INTERSTITIAL = "ADMOB_INTERSTITIAL_UNIT_ID_PLACEHOLDER";
-        interstitial = new InterstitialAd(ADMOB_INTERSTITIAL);
+        interstitial = new InterstitialAd("ADMOB_INTERSTITIAL_UNIT_ID_PLACEHOLDER");
         AdRequest request = new AdRequest.Builder().AddTestDevice("TEST_DEVICE_ID_PLACEHOLDER")
             .Build();
         interstitial.LoadAd(request);
