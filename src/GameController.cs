@@ -388,9 +388,9 @@ public class GameController : MonoBehaviour {
     /// </summary>
     class sort : IComparer<Transform> {
         int IComparer<Transform>.Compare(Transform _A,Transform _B) {
-            int _vat = _B.GetComponent<SteerPathFollowCompac>().GetTime();
-            int _vat2 = _A.GetComponent<SteerPathFollowCompac>().GetTime();
-            return _vat.CompareTo(_vat2);
+            int timeB = _B.GetComponent<SteerPathFollowCompac>().GetTime();
+            int timeA = _A.GetComponent<SteerPathFollowCompac>().GetTime();
+            return timeB.CompareTo(timeA);
         }
     }
 }

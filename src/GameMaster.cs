@@ -14,7 +14,7 @@ public class GameMaster : MonoBehaviour {
     public bool SFXMuted,BGMMuted;
     private int missionLevel;
     public float _bgInitSound = 1.0f;
-    private int rifileIdInUse = 201;
+    private int rifleIdInUse = 201;
     private int helmetIdInUse = 301;
     private int currMapId;
     private LevelInfo currLevelInfo;
